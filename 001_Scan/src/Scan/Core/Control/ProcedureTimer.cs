@@ -1,0 +1,58 @@
+using System.ComponentModel;
+using System.Timers;
+
+namespace Scan.Core.Control
+{
+    public class ProcedureTimer : System.Timers.Timer
+    {
+        private bool running = false;
+
+        /// <summary>
+        ///  过程执行事件
+        /// </summary>
+        [Category("时间触发"), Description("过程执行时间触发器")]
+        public event ElapsedEventHandler ProcedureElapsed;
+
+        public ProcedureTimer()
+        {
+            InitializeComponent();
+        }
+
+        private void ProcedureTimer_Elapsed(object sender, ElapsedEventArgs e)
+        {
+            // Stopped first so the next interval counts from the end of the handler. Calling
+            // Stop() inside the handler, or an exception from it, leaves the timer stopped.
+            base.Stop();
+            ProcedureElapsed?.Invoke(sender, e);
+            if (running)
+            {
+                base.Start();
+            }
+        }
+
+
+        public new void Start()
+        {
+            running = true;
+            base.Start();
+        }
+
+        public new void Stop()
+        {
+            this.running = false;
+            base.Stop();
+        }
+
+        private void InitializeComponent()
+        {
+            ((ISupportInitialize)(this)).BeginInit();
+            // 
+            // ProcedureTimer
+            // 
+            this.Enabled = false;
+            this.Elapsed += new ElapsedEventHandler(this.ProcedureTimer_Elapsed);
+            ((ISupportInitialize)(this)).EndInit();
+        }
+
+    }
+}
