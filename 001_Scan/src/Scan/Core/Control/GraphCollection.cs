@@ -87,4 +87,17 @@ namespace Scan.Core.Control
             return Convert.ToString(BitConverter.ToInt64(Guid.NewGuid().ToByteArray(), 0), 16);
         }
     }
+
+    public static class PageKey
+    {
+        /// <summary>
+        /// 页签标识：试卷版本字母（0 为 A，1 为 B）加从 1 开始的页码，如 Create(1, 0) 为 "B1"
+        /// </summary>
+        /// <param name="paper">试卷版本</param>
+        /// <param name="page">页序号</param>
+        public static string Create(int paper, int page)
+        {
+            return (char)('A' + paper) + (page + 1).ToString();
+        }
+    }
 }
