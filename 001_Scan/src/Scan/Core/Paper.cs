@@ -336,7 +336,7 @@ namespace Scan.Core
                                 rect.Color = Color.Red;
                                 // This reads src[i], which equals img once location has succeeded;
                                 // when LocationEffective is false both are the same object.
-                                int numVal = ImageProcessing.Compute(src[i], rect.Rectangle);
+                                int numVal = ImageProcessing.Compute(src[i], Rectangle.Inflate(rect.Rectangle, parameter.BoardWidthOffset, parameter.BoardHeightOffset));
                                 if (numVal >= maxValue)
                                 {
                                     rect.Color = Color.Blue;
@@ -413,7 +413,7 @@ namespace Scan.Core
                         {
                             Graph rect = question.Rect[item];
                             rect.Color = Color.Blue;
-                            int ansVal = ImageProcessing.Compute(img, rect.Rectangle);
+                            int ansVal = ImageProcessing.Compute(img, Rectangle.Inflate(rect.Rectangle, parameter.BoardWidthOffset, parameter.BoardHeightOffset));
                             if (ansVal >= maxValue)
                             {
                                 rect.Color = Color.Red;
@@ -442,7 +442,7 @@ namespace Scan.Core
                         foreach (string item in question.Rect.Keys)
                         {
                             Graph rect = question.Rect[item];
-                            int ansVal = ImageProcessing.Compute(img, rect.Rectangle);
+                            int ansVal = ImageProcessing.Compute(img, Rectangle.Inflate(rect.Rectangle, parameter.BoardWidthOffset, parameter.BoardHeightOffset));
                             if (ansVal >= maxValue)
                             {
                                 rect.Color = Color.Red;
@@ -507,7 +507,8 @@ namespace Scan.Core
             // Question object.
             return pages.Values.Where(x => x.Name.StartsWith(ab)).ToArray()
                  .Select(t => t.ObjectQuestion())
-                 .Aggregate(temp, (current, question) => current.Union(question).ToDictionary(k => k.Key, v => v.Value));
+                 .Aggregate(temp, (current, question) => current.Union(question).ToDictionary(k => k.Key, v => v.Value))
+                 .OrderBy(x => x.Key).ToDictionary(k => k.Key, v => v.Value);
         }
 
         /// <summary>
@@ -553,7 +554,8 @@ namespace Scan.Core
             Dictionary<int, Question> temp = new Dictionary<int, Question>();
             return pages.Values.Where(x => x.Name.StartsWith(ab)).ToArray()
                  .Select(t => t.ChooseQuestion())
-                 .Aggregate(temp, (current, question) => current.Union(question).ToDictionary(k => k.Key, v => v.Value));
+                 .Aggregate(temp, (current, question) => current.Union(question).ToDictionary(k => k.Key, v => v.Value))
+                 .OrderBy(x => x.Key).ToDictionary(k => k.Key, v => v.Value);
         }
 
         public Paper Clone()
