@@ -5,8 +5,7 @@ using System.ComponentModel;
 namespace Scan.Core.Control
 {
     /// <summary>
-    /// Panel with double buffering on; BorderColor is stored and shown in the designer but OnPaint
-    /// only calls the base.
+    /// Panel with double buffering on; OnPaint draws a one-pixel border of BorderColor around it.
     /// </summary>
     public class BorderPanel : Panel
     {
@@ -29,6 +28,7 @@ namespace Scan.Core.Control
         protected override void OnPaint(PaintEventArgs e)
         {
             base.OnPaint(e);
+            ControlPaint.DrawBorder(e.Graphics, this.ClientRectangle, this.borderColor, ButtonBorderStyle.Solid);
         }
     }
 }
