@@ -157,7 +157,7 @@ namespace Scan.Model
             }
         }
         /// <summary>
-        /// Pixels added to a bubble's height before reading; a negative value shrinks it.
+        /// Pixels added above and below a bubble before reading; a negative value shrinks it.
         /// </summary>
         [Description("有效填涂高度缩进（正数扩大，负数缩小）")]
         public int BoardHeightOffset { get; set; }
