@@ -3,7 +3,7 @@ namespace NTwain.Data
 {
     public enum DataGroups { Image }
 
-    public enum ReturnCode { Success, Failure, Cancel }
+    public enum ReturnCode { Success, Failure }
 
     public enum BoolType { False, True }
 
@@ -34,11 +34,6 @@ namespace NTwain.Data
         public static implicit operator TWFix32(float value)
         {
             return new TWFix32(value);
-        }
-
-        public override string ToString()
-        {
-            return this.value.ToString();
         }
     }
 }
