@@ -62,6 +62,16 @@ namespace Scan.Tests
             return layout;
         }
 
+        /// <summary>
+        /// One page with its location squares and one bubble, question 1 option A.
+        /// </summary>
+        private static Layout OneQuestion()
+        {
+            var layout = new Layout(1).LocationPoints(0);
+            layout.Add(0, "Object", Option(1, 0), 1, "A");
+            return layout;
+        }
+
         private static string Answers(Result result)
         {
             return string.Join(" ", result.ObjectQuestion.Values.Select(q => q.Index + ":" + q.Result));
@@ -193,8 +203,7 @@ namespace Scan.Tests
         [Fact]
         public void PageOfWrongProportionsOrWithoutALocationMarkIsRefused()
         {
-            var layout = new Layout(1).LocationPoints(0);
-            layout.Add(0, "Object", Option(1, 0), 1, "A");
+            Layout layout = OneQuestion();
             Paper paper = layout.Design(1, 1);
 
             Result narrow = Read(paper, new Parameter(), new Bitmap(240, 800));
@@ -207,8 +216,7 @@ namespace Scan.Tests
         [Fact]
         public void BoardOffsetsInflateOrShrinkTheBubbleThatIsRead()
         {
-            var layout = new Layout(1).LocationPoints(0);
-            layout.Add(0, "Object", Option(1, 0), 1, "A");
+            Layout layout = OneQuestion();
             Paper paper = layout.Design(1, 1);
             // A small mark in the middle of the bubble fills too little of it to count.
             Rectangle middle = Rectangle.Inflate(Option(1, 0), -7, -5);
