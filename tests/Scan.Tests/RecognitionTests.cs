@@ -171,6 +171,17 @@ namespace Scan.Tests
             upsideDownBack.RotateFlip(RotateFlipType.Rotate180FlipNone);
             Result swapped = Read(paper, new Parameter(), upsideDownBack, upsideDownFront);
             Assert.Equal("1:D 2:# 3:# 4:# 5:B", Answers(swapped));
+
+            // A one-page sheet has no back page to turn with it.
+            Layout single = OneQuestion();
+            single.Pages[0].Fill(new Rectangle(100, 30, 40, 10)).Fill(new Rectangle(100, 30, 10, 30));
+            single.ImageMark(0, "TagImage", Tag);
+            Paper onePage = single.Design(1, 1);
+            Sheet marked = single.Pages[0].Copy().Fill(Option(1, 0));
+            Bitmap upsideDown = marked.Scan();
+            upsideDown.RotateFlip(RotateFlipType.Rotate180FlipNone);
+            Assert.Equal("1:A", Answers(Read(onePage, new Parameter(), marked.Scan())));
+            Assert.Equal("1:A", Answers(Read(onePage, new Parameter(), upsideDown)));
         }
 
         [Fact]

@@ -613,6 +613,11 @@ namespace Scan.Core
                 result.Flag = 0;
                 result.ResultMsg = "旋转成功";
             }
+            else if (result.Flag == 1)
+            {   //  单页试卷没有背面,正面旋转后即完成
+                result.Flag = 0;
+                result.ResultMsg = "旋转成功";
+            }
             else if (result.Flag == -98 && backSrc != null)
             {//  表示背面不是方向标识。
                 TryRotate180FlipNoneRead(ref backSrc, ref result, tagImage, tagImageOut, parameter);
