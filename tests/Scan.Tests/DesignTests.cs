@@ -193,6 +193,10 @@ namespace Scan.Tests
                 box.KeyAdjusting(new KeyEventArgs(Keys.Left));
                 box.KeyAdjusting(new KeyEventArgs(Keys.Down));
                 Assert.Equal(new RectangleF(200, 200, 20, 10), graph.RectangleF);
+                box.KeyAdjusting(new KeyEventArgs(Keys.Oemplus | Keys.Shift));
+                Assert.Equal(new RectangleF(199.5f, 199.5f, 21, 11), graph.RectangleF);
+                box.KeyAdjusting(new KeyEventArgs(Keys.OemMinus | Keys.Shift));
+                Assert.Equal(new RectangleF(200, 200, 20, 10), graph.RectangleF);
 
                 box.RotateFlip90();
                 Assert.Equal(new Size(800, 600), box.OriginalImage.Size);

@@ -885,9 +885,9 @@ namespace Scan.Core.Control
                     Invalidate();
                     return;
                 default:
-                    // Key values 187 and 189 are the main-keyboard plus and minus keys, alongside
-                    // the numpad keys.
-                    if (e.KeyCode == Keys.Add || e.KeyValue == 187)
+                    // Oemplus and OemMinus (187 and 189) are the main-keyboard plus and minus keys,
+                    // alongside the numpad keys; KeyCode leaves out the modifiers, such as Shift.
+                    if (e.KeyCode == Keys.Add || e.KeyCode == Keys.Oemplus)
                     {
                         // Growing moves the origin by half a pixel and widens by one, so the
                         // centre stays in place. For example, X 10 and width 20 become X 9.5 and
@@ -901,7 +901,7 @@ namespace Scan.Core.Control
                         Invalidate();
                         return;
                     }
-                    else if (e.KeyCode == Keys.Subtract || e.KeyValue == 189)
+                    else if (e.KeyCode == Keys.Subtract || e.KeyCode == Keys.OemMinus)
                     {
                         // Shrinking mirrors growing. A size can reach zero or below, since nothing
                         // here limits it.
