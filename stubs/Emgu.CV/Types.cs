@@ -53,7 +53,7 @@ namespace Emgu.CV.CvEnum
 
     public enum ElementShape { Rectangle = 0, Cross = 1 }
 
-    public enum BorderType { Wrap = 3, Default = 4 }
+    public enum BorderType { Constant = 0, Wrap = 3, Default = 4 }
 
     public enum RetrType { External = 0 }
 

@@ -171,6 +171,10 @@ namespace Scan.Tests
                 Assert.InRange(DarkRow(box, 450, 560, 640) - DarkRow(box, 150, 560, 640), 8, 14);
                 box.Correct();
                 Assert.InRange(DarkRow(box, 450, 560, 640) - DarkRow(box, 150, 560, 640), -1.5, 1.5);
+                // A line graph over blank paper gives no angle, and the page is left as it is.
+                box.Graphs.GetGraphsByType("Line").Single().RectangleF = new RectangleF(100, 660, 400, 40);
+                box.Correct();
+                Assert.InRange(DarkRow(box, 450, 560, 640) - DarkRow(box, 150, 560, 640), -1.5, 1.5);
 
                 box.GraphType = "Black";
                 Mouse.Drag(box, new Point(100, 120), new Point(140, 140));
@@ -204,6 +208,9 @@ namespace Scan.Tests
                 Assert.Equal(new Size(800, 600), display.Image.Size);
                 box.RotateFlip180();
                 Assert.Equal(0, box.OriginalImage.Data[600 - 1 - 301, 302, 0]);
+
+                box.LoadImage(null);
+                Assert.Null(display.Image);
             }
         }
 

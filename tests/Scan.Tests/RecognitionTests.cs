@@ -1,5 +1,7 @@
 using System.Drawing;
 using System.Linq;
+using Emgu.CV;
+using Emgu.CV.Structure;
 using Scan.Core;
 using Scan.Core.Control;
 using Scan.Model;
@@ -222,6 +224,27 @@ namespace Scan.Tests
 
             Result unmarked = Read(paper, new Parameter(), new Sheet(false).Fill(Sheet.Marks[0]).Fill(Sheet.Marks[1]).Scan());
             Assert.Equal(-4, unmarked.Flag);
+        }
+
+        [Fact]
+        public void PartOfThePageThatTheScanMissesReadsAsBlankPaper()
+        {
+            var layout = new Layout(1).LocationPoints(0);
+            layout.Add(0, "Object", new Rectangle(100, 786, 24, 12), 1, "A");
+            Paper paper = layout.Design(1, 1);
+            // Shifted down, the scan misses the bottom edge of the page and has a dark top edge.
+            Bitmap page = layout.Pages[0].Copy().Fill(new Rectangle(0, -15, Sheet.Width, 12)).Scan(0, 0, 15);
+            Assert.Equal("1:#", Answers(Read(paper, new Parameter(), page)));
+        }
+
+        [Fact]
+        public void ImageMarkIsSavedWithoutChangingThePage()
+        {
+            var page = new Image<Gray, byte>(new Sheet().Fill(Tag, 100).Scan());
+            var mark = new Graph { RectangleF = Tag };
+            ImageProcessing.FindImageAnchor(page, new[] { mark }, 150);
+            Assert.StartsWith("000", mark.ImageBase64);
+            Assert.Equal(100, page.Data[Tag.Y + 5, Tag.X + 5, 0]);
         }
 
         [Fact]

@@ -40,10 +40,16 @@ namespace Scan.Core
             var mat3 = new Mat();
             mat.Dispose();
             mat2.Dispose();
+            // Without dark pixels, or with all of them in one column, no slope can be fitted, and
+            // the page is left as it is.
+            if (double.IsNaN(rotation))
+            {
+                return;
+            }
             // The rotation centre is the centre of the full image, not of the sampled rectangle,
             // so the fitted angle is applied page-wide.
             CvInvoke.GetRotationMatrix2D(new PointF(Convert.ToSingle(src.Width) / 2f, Convert.ToSingle(src.Height) / 2f), rotation, 1.0, mat3);
-            CvInvoke.WarpAffine(src, src, mat3, src.Size, Inter.Cubic, Warp.FillOutliers, BorderType.Wrap, new MCvScalar(255.0));
+            CvInvoke.WarpAffine(src, src, mat3, src.Size, Inter.Cubic, Warp.FillOutliers, BorderType.Constant, new MCvScalar(255.0));
         }
 
         /// <summary>
@@ -63,6 +69,8 @@ namespace Scan.Core
                 CvInvoke.Dilate(image, image, kernel, new Point(-1, -1), 1, BorderType.Default, new MCvScalar(0.0, 0.0, 0.0));
                 CvInvoke.FindContours(image, vectorOfVectorOfPoint, null, RetrType.External, ChainApproxMethod.ChainApproxSimple, default(Point));
                 int[,] array = CvInvoke.FindContourTree(image, vectorOfVectorOfPoint, ChainApproxMethod.ChainApproxSimple, default(Point));
+                image.Dispose();
+                kernel.Dispose();
                 for (int j = 0; j < vectorOfVectorOfPoint.Size; j++)
                 {
                     // Column 3 of the contour tree is the parent index, so only contours nested
@@ -202,7 +210,7 @@ namespace Scan.Core
             // arrays must list the marks in the same sequence.
             var affineTransform = CvInvoke.GetAffineTransform(array3, src2);
             var image = new Image<Gray, byte>(size);
-            CvInvoke.WarpAffine(src, image, affineTransform, size, Inter.Cubic, Warp.FillOutliers, BorderType.Wrap, new MCvScalar(255.0));
+            CvInvoke.WarpAffine(src, image, affineTransform, size, Inter.Cubic, Warp.FillOutliers, BorderType.Constant, new MCvScalar(255.0));
             src = image;
             return "0:完成";
         }
@@ -211,6 +219,7 @@ namespace Scan.Core
         {
             var image = new Mat(src.Mat, region).Clone();
             var mCvScalar = CvInvoke.Mean(image, null);
+            image.Dispose();
             // Converts mean brightness into darkness. Pure black gives 254 and pure white gives
             // -1.
             return Convert.ToInt32(255.0 - mCvScalar.V0 - 1.0);
@@ -244,7 +253,7 @@ namespace Scan.Core
         /// </summary>
         private static string GetImageString(Image<Gray, byte> src, Graph graph, int pointLocateMinGray)
         {
-            var mat = new Mat(src.Mat, graph.Rectangle);
+            var mat = new Mat(src.Mat, graph.Rectangle).Clone();
             CvInvoke.Threshold(mat, mat, pointLocateMinGray, 255.0, ThresholdType.Binary);
             using (Image<Gray, byte> image = mat.ToImage<Gray, byte>(false))
             {
@@ -269,6 +278,8 @@ namespace Scan.Core
             var kernel = CvInvoke.GetStructuringElement(ElementShape.Cross, new Size(3, 3), new Point(-1, -1));
             CvInvoke.Dilate(image, image, kernel, new Point(-1, -1), 1, BorderType.Default, new MCvScalar(0.0, 0.0, 0.0));
             int[,] array = CvInvoke.FindContourTree(image, vectorOfVectorOfPoint, ChainApproxMethod.ChainApproxSimple, default(Point));
+            image.Dispose();
+            kernel.Dispose();
             for (int i = 0; i < vectorOfVectorOfPoint.Size; i++)
             {
                 if (array[i, 3] >= 0)

@@ -572,21 +572,21 @@ namespace Scan.Core
         /// </summary>
         private void CorrectOrder(ref Image[] src, ref Result result, Graph tagImage, Graph tagImageOut, Parameter parameter)
         {
-            // Images are taken as front and back pairs. With an odd number greater than one, src[i
-            // + 1] runs past the end of the array on the last pair.
-            for (int i = 0; i < src.Length; i += 2)
+            // Images are taken as front and back pairs; with an odd number, the last image is
+            // taken alone, as a single page is. The first pair that fails ends the loop.
+            for (int i = 0; i < src.Length && result.Flag == 0; i += 2)
             {
                 Image frontSrc = src[i];
-                Image backSrc = src.Length > 1 ? src[i + 1] : null;
+                Image backSrc = i + 1 < src.Length ? src[i + 1] : null;
 
                 TryCorrectOrder(ref frontSrc, ref backSrc, ref result, tagImage, tagImageOut, parameter);
 
-                // A failed pair keeps its original images; the Flag from the last pair is the one
-                // that reaches DistinguishTry.
+                // A failed pair keeps its original images, and its Flag is the one that reaches
+                // DistinguishTry.
                 if (result.Flag == 0)
                 {
                     src[i] = frontSrc;
-                    if (src.Length > 1)
+                    if (backSrc != null)
                     {
                         src[i + 1] = backSrc;
                     }
@@ -609,6 +609,8 @@ namespace Scan.Core
                 Bitmap bmp = backSrc.Bitmap;
                 bmp.RotateFlip(RotateFlipType.Rotate180FlipNone);
                 Image imgRotateBmp = new Image(bmp);
+                bmp.Dispose();
+                backSrc.Dispose();
                 backSrc = imgRotateBmp;
                 result.Flag = 0;
                 result.ResultMsg = "旋转成功";
@@ -641,6 +643,8 @@ namespace Scan.Core
                     Bitmap bmp = frontSrc.Bitmap;
                     bmp.RotateFlip(RotateFlipType.Rotate180FlipNone);
                     Image imgRotateBmp = new Image(bmp);
+                    bmp.Dispose();
+                    frontSrc.Dispose();
                     backSrc = imgRotateBmp;
                     frontSrc = tempImg;
                     result.Flag = 0;
@@ -682,6 +686,7 @@ namespace Scan.Core
             Bitmap bmp = src.Bitmap;
             bmp.RotateFlip(RotateFlipType.Rotate180FlipNone);
             Image imgRotateBmp = new Image(bmp);
+            bmp.Dispose();
             point = ImageProcessing.FinderImage(imgRotateBmp
                 , tagImage
                 , tagImageOut
@@ -691,6 +696,7 @@ namespace Scan.Core
                 , out rotate);
             if (point != PointF.Empty)
             {
+                src.Dispose();
                 src = imgRotateBmp;
                 result.Flag = 1;
                 result.ResultMsg = string.Format("旋转成功,等待背面旋转180°,x:{0},y:{1}"
@@ -701,6 +707,7 @@ namespace Scan.Core
 
             // -98 means the mark was found in neither direction; the caller then tries the other
             // page of the pair.
+            imgRotateBmp.Dispose();
             result.Flag = -98;
             result.ResultMsg = "旋转识别失败";
         }
@@ -735,6 +742,7 @@ namespace Scan.Core
                     Bitmap bmp = src.Bitmap;
                     bmp.RotateFlip(RotateFlipType.Rotate90FlipNone);
                     Image imgRotateBmp = new Image(bmp);
+                    bmp.Dispose();
                     srcs[i].Dispose();
                     srcs[i] = imgRotateBmp;
                 }

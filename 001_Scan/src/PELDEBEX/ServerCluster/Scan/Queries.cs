@@ -61,18 +61,21 @@ namespace PELDEBEX.ServerCluster.Scan
 		public static IList<Entity.Scan> ReadAll(Access access, Guid fromContactId, Guid toContactId, DateTime fromTime, DateTime toTime, ScanType scanType)
         {
             StringBuilder query = new StringBuilder();
+            var parameters = new Database.Parameters();
 
             query.AppendFormat("SELECT {0} FROM {1} WHERE Isremoved={2} ", "*", "Scan", 0);
 
             // Guid.Empty means no filter on the sender, so only real ids narrow the result.
             if (fromContactId != Guid.Empty)
             {
-                query.AppendFormat(" AND {0}.{1}=@{1} ", "Scan", "FromId", fromContactId);
+                query.AppendFormat(" AND {0}.{1}=@{1} ", "Scan", "FromId");
+                parameters.Add("@FromId", fromContactId);
             }
 
             if (toContactId != Guid.Empty)
             {
-                query.AppendFormat(" AND {0}.{1}=@{1} ", "Scan", "ToId", toContactId);
+                query.AppendFormat(" AND {0}.{1}=@{1} ", "Scan", "ToId");
+                parameters.Add("@ToId", toContactId);
             }
 
             // DateTime.MinValue means the range is open on this side.
@@ -81,7 +84,8 @@ namespace PELDEBEX.ServerCluster.Scan
                 // Truncating to midnight makes the lower bound cover the whole first day, whatever
                 // time of day the caller passed.
                 fromTime = new DateTime(fromTime.Year, fromTime.Month, fromTime.Day);
-                query.AppendFormat(" AND {0}.{1}>=@{1} ", "Scan", "TransferTime", Format.FormatISODateTime(fromTime));
+                query.AppendFormat(" AND {0}.{1}>=@{2} ", "Scan", "TransferTime", "FromTime");
+                parameters.Add("@FromTime", fromTime);
             }
 
             if (toTime != DateTime.MinValue)
@@ -89,16 +93,18 @@ namespace PELDEBEX.ServerCluster.Scan
                 // Widening to 23:59:59 makes the upper bound include the whole last day. For
                 // example, 2:15 on some day becomes 23:59:59 on that same day.
                 toTime = new DateTime(toTime.Year, toTime.Month, toTime.Day, 23, 59, 59);
-                query.AppendFormat(" AND {0}.{1}<=@{1} ", "Scan", "TransferTime", Format.FormatISODateTime(toTime));
+                query.AppendFormat(" AND {0}.{1}<=@{2} ", "Scan", "TransferTime", "ToTime");
+                parameters.Add("@ToTime", toTime);
             }
 
             // The scan type filter is always applied, unlike the optional filters above.
-            query.AppendFormat("AND {0}.{1}=@{1} ", "Scan", "ScanType", scanType);
+            query.AppendFormat("AND {0}.{1}=@{1} ", "Scan", "ScanType");
+            parameters.Add("@ScanType", scanType);
 
             // Newest transfers come first.
             query.AppendFormat("ORDER BY {0}.{1} DESC", "Scan", "TransferTime");
 
-            return EntityDao<Entity.Scan>.LoadAll(access, query.ToString());
+            return EntityDao.LoadAll<Entity.Scan>(access, query.ToString(), parameters);
 		}
 
         /// <summary>

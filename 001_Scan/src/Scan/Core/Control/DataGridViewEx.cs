@@ -211,6 +211,12 @@ ControlStyles.OptimizedDoubleBuffer, true);
                            ? SortOrder.Descending
                            : SortOrder.Ascending;
                 column.HeaderCell.SortGlyphDirection = sortOrder;
+                // Only the sorted column shows an arrow, so another column's next click starts
+                // ascending again.
+                foreach (DataGridViewColumn other in this.Columns.Cast<DataGridViewColumn>().Where(c => c != column))
+                {
+                    other.HeaderCell.SortGlyphDirection = SortOrder.None;
+                }
                 // Square brackets let names with spaces or symbols, such as the Chinese headers,
                 // be used in the sort expression.
                 virtualModeDataTable.DefaultView.Sort = "[" + currentDataColumn + "] " +

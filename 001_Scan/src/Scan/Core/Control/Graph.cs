@@ -234,12 +234,17 @@ namespace Scan.Core.Control
             {
                 // Fill draws the brush colour at alpha 60 out of 255 so the image stays visible;
                 // Brush must be set when Fill is true.
-                SolidBrush brush = new SolidBrush(Color.FromArgb(60, this.Brush.Color));
-                graphics.FillRectangle(brush, rectangle);
+                using (SolidBrush brush = new SolidBrush(Color.FromArgb(60, this.Brush.Color)))
+                {
+                    graphics.FillRectangle(brush, rectangle);
+                }
             }
             else
             {
-                graphics.DrawRectangle(new Pen(this.Color, this.BorderWidth), rectangle.X, rectangle.Y, rectangle.Width, rectangle.Height);
+                using (Pen pen = new Pen(this.Color, this.BorderWidth))
+                {
+                    graphics.DrawRectangle(pen, rectangle.X, rectangle.Y, rectangle.Width, rectangle.Height);
+                }
             }
 
             if (!string.IsNullOrEmpty(this.Text))
@@ -253,8 +258,11 @@ namespace Scan.Core.Control
                 // The name label gets a background in the border colour sized to the measured
                 // text, so the label stays readable at any zoom.
                 SizeF size = graphics.MeasureString(Property.Name, font);
-                graphics.FillRectangle(new SolidBrush(Color), new RectangleF(this.X * scale, this.Y * scale, size.Width, size.Height));
-                graphics.DrawString(this.Property.Name, font,new SolidBrush(Property.NameColor),this.X * scale, this.Y * scale, formatName);
+                using (SolidBrush back = new SolidBrush(Color), fore = new SolidBrush(Property.NameColor))
+                {
+                    graphics.FillRectangle(back, new RectangleF(this.X * scale, this.Y * scale, size.Width, size.Height));
+                    graphics.DrawString(this.Property.Name, font, fore, this.X * scale, this.Y * scale, formatName);
+                }
             }
 
             if (this.Selected)

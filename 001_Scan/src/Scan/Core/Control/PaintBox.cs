@@ -128,12 +128,9 @@ namespace Scan.Core.Control
                 image?.Dispose();
                 image = value;
                 base.Image?.Dispose();
-                if (image != null)
-                {
-                    // The base PictureBox paints this bitmap. With a null value the base image is
-                    // disposed but not reassigned.
-                    base.Image = image.Bitmap;
-                }
+                // The base PictureBox paints this bitmap. With a null value it is left with no
+                // image.
+                base.Image = image?.Bitmap;
             }
         }
         /// <summary>
@@ -766,6 +763,7 @@ namespace Scan.Core.Control
             this.Image = new Image<Gray, byte>(scanBitmap);
             var originalBitmap = originalImage.Bitmap;
             originalBitmap.RotateFlip(RotateFlipType.Rotate180FlipNone);
+            originalImage.Dispose();
             originalImage = new Image<Gray, byte>(originalBitmap);
         }
         /// <summary>
@@ -778,6 +776,7 @@ namespace Scan.Core.Control
             this.Image = new Image<Gray, byte>(scanBitmap);
             var originalBitmap = originalImage.Bitmap;
             originalBitmap.RotateFlip(RotateFlipType.Rotate90FlipNone);
+            originalImage.Dispose();
             originalImage = new Image<Gray, byte>(originalBitmap);
         }
         /// <summary>

@@ -109,6 +109,7 @@ namespace Scan.Core.Control
             graphics.DrawImage(this.PaintBox.OriginalImage.Bitmap, new Rectangle(0, 0, bitmap.Width, bitmap.Height), graph.Rectangle, GraphicsUnit.Pixel);
             graphics.Dispose();
             Viewer.Instance(new Image<Gray, byte>(bitmap), graph).ShowDialog();
+            bitmap.Dispose();
         }
 
         /// <summary>

@@ -7,6 +7,8 @@ namespace Scan.Core.Control
     {
         private bool running = false;
 
+        private readonly object sync = new object();
+
         /// <summary>
         ///  过程执行事件
         /// </summary>
@@ -24,9 +26,14 @@ namespace Scan.Core.Control
             // Stop() inside the handler, or an exception from it, leaves the timer stopped.
             base.Stop();
             ProcedureElapsed?.Invoke(sender, e);
-            if (running)
+            // Checked and restarted under the lock that Stop() takes, so a Stop() from another
+            // thread cannot fall between the two.
+            lock (sync)
             {
-                base.Start();
+                if (running)
+                {
+                    base.Start();
+                }
             }
         }
 
@@ -39,8 +46,11 @@ namespace Scan.Core.Control
 
         public new void Stop()
         {
-            this.running = false;
-            base.Stop();
+            lock (sync)
+            {
+                this.running = false;
+                base.Stop();
+            }
         }
 
         private void InitializeComponent()

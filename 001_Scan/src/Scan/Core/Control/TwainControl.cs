@@ -247,12 +247,12 @@ namespace Scan.Core.Control
         {
             // Only transfers with native data raise DataTransferred. The stream is not closed here
             // because GDI+ needs it for as long as the Image is used. Each call hands a new Image
-            // to the subscriber to dispose.
+            // to the subscriber to dispose; with no subscriber, nothing is decoded.
             if (e.NativeData != IntPtr.Zero)
             {
                 //直接读取非托管数据
                 System.IO.Stream stream = e.GetNativeImageStream();
-                if (stream != null)
+                if (stream != null && DataTransferred != null)
                 {
                     Image img = Image.FromStream(stream);
                     // 如果订阅了数据转换事件，则执行它
