@@ -44,12 +44,14 @@ namespace Scan.Core
             // the page is left as it is.
             if (double.IsNaN(rotation))
             {
+                mat3.Dispose();
                 return;
             }
             // The rotation centre is the centre of the full image, not of the sampled rectangle,
             // so the fitted angle is applied page-wide.
             CvInvoke.GetRotationMatrix2D(new PointF(Convert.ToSingle(src.Width) / 2f, Convert.ToSingle(src.Height) / 2f), rotation, 1.0, mat3);
             CvInvoke.WarpAffine(src, src, mat3, src.Size, Inter.Cubic, Warp.FillOutliers, BorderType.Constant, new MCvScalar(255.0));
+            mat3.Dispose();
         }
 
         /// <summary>
@@ -211,6 +213,7 @@ namespace Scan.Core
             var affineTransform = CvInvoke.GetAffineTransform(array3, src2);
             var image = new Image<Gray, byte>(size);
             CvInvoke.WarpAffine(src, image, affineTransform, size, Inter.Cubic, Warp.FillOutliers, BorderType.Constant, new MCvScalar(255.0));
+            affineTransform.Dispose();
             src = image;
             return "0:完成";
         }
