@@ -17,41 +17,41 @@ namespace Scan.Core
         /// </summary>
         public static void CorrectImage(Image<Gray, byte> src, Graph shape, double threshold)
         {
-            var mat = new Mat(src.Mat, shape.Rectangle);
-            var mat2 = new Mat();
-            var list = new List<PointF>();
-            CvInvoke.Threshold(mat, mat2, threshold, 255.0, ThresholdType.Binary);
-            using (Image<Gray, byte> image = mat2.ToImage<Gray, byte>(false))
+            var region = new Mat(src.Mat, shape.Rectangle);
+            var binary = new Mat();
+            var darkPoints = new List<PointF>();
+            CvInvoke.Threshold(region, binary, threshold, 255.0, ThresholdType.Binary);
+            using (Image<Gray, byte> image = binary.ToImage<Gray, byte>(false))
             {
-                for (int i = 0; i < mat2.Height; i++)
+                for (int i = 0; i < binary.Height; i++)
                 {
-                    for (int j = 0; j < mat2.Width; j++)
+                    for (int j = 0; j < binary.Width; j++)
                     {
                         // After binary thresholding, zero marks a pixel at or below the threshold,
                         // so only dark pixels feed the line fit.
                         if (image.Data[i, j, 0] == 0)
                         {
-                            list.Add(new PointF(j, i));
+                            darkPoints.Add(new PointF(j, i));
                         }
                     }
                 }
             }
-            double rotation = MinSquare(list);
-            var mat3 = new Mat();
-            mat.Dispose();
-            mat2.Dispose();
+            double rotation = MinSquare(darkPoints);
+            var rotationMatrix = new Mat();
+            region.Dispose();
+            binary.Dispose();
             // Without dark pixels, or with all of them in one column, no slope can be fitted, and
             // the page is left as it is.
             if (double.IsNaN(rotation))
             {
-                mat3.Dispose();
+                rotationMatrix.Dispose();
                 return;
             }
             // The rotation centre is the centre of the full image, not of the sampled rectangle,
             // so the fitted angle is applied page-wide.
-            CvInvoke.GetRotationMatrix2D(new PointF(Convert.ToSingle(src.Width) / 2f, Convert.ToSingle(src.Height) / 2f), rotation, 1.0, mat3);
-            CvInvoke.WarpAffine(src, src, mat3, src.Size, Inter.Cubic, Warp.FillOutliers, BorderType.Constant, new MCvScalar(255.0));
-            mat3.Dispose();
+            CvInvoke.GetRotationMatrix2D(new PointF(Convert.ToSingle(src.Width) / 2f, Convert.ToSingle(src.Height) / 2f), rotation, 1.0, rotationMatrix);
+            CvInvoke.WarpAffine(src, src, rotationMatrix, src.Size, Inter.Cubic, Warp.FillOutliers, BorderType.Constant, new MCvScalar(255.0));
+            rotationMatrix.Dispose();
         }
 
         /// <summary>
@@ -62,41 +62,41 @@ namespace Scan.Core
         {
             for (int i = 0; i < shapes.Length; i++)
             {
-                var empty = PointF.Empty;
+                var anchor = PointF.Empty;
                 var rectangle = shapes[i].Rectangle;
                 var image = new Mat(src.Mat, rectangle).Clone();
-                var vectorOfVectorOfPoint = new Emgu.CV.Util.VectorOfVectorOfPoint();
+                var contours = new Emgu.CV.Util.VectorOfVectorOfPoint();
                 CvInvoke.Threshold(image, image, 150.0, 255.0, ThresholdType.Binary);
                 var kernel = CvInvoke.GetStructuringElement(ElementShape.Cross, new Size(5, 5), new Point(-1, -1));
                 CvInvoke.Dilate(image, image, kernel, new Point(-1, -1), 1, BorderType.Default, new MCvScalar(0.0, 0.0, 0.0));
-                CvInvoke.FindContours(image, vectorOfVectorOfPoint, null, RetrType.External, ChainApproxMethod.ChainApproxSimple, default(Point));
-                int[,] array = CvInvoke.FindContourTree(image, vectorOfVectorOfPoint, ChainApproxMethod.ChainApproxSimple, default(Point));
+                CvInvoke.FindContours(image, contours, null, RetrType.External, ChainApproxMethod.ChainApproxSimple, default(Point));
+                int[,] hierarchy = CvInvoke.FindContourTree(image, contours, ChainApproxMethod.ChainApproxSimple, default(Point));
                 image.Dispose();
                 kernel.Dispose();
-                for (int j = 0; j < vectorOfVectorOfPoint.Size; j++)
+                for (int j = 0; j < contours.Size; j++)
                 {
                     // Column 3 of the contour tree is the parent index, so only contours nested
                     // inside another contour are considered.
-                    if (array[j, 3] >= 0)
+                    if (hierarchy[j, 3] >= 0)
                     {
-                        var rotatedRect = CvInvoke.MinAreaRect(vectorOfVectorOfPoint[j]);
+                        var rotatedRect = CvInvoke.MinAreaRect(contours[j]);
                         // The minimum-area check rejects specks. With the default square of 100, a
                         // 10 by 10 box fails because the comparison is strict.
                         if (rotatedRect.Size.Height * rotatedRect.Size.Width > square)
                         {
                             // Rectangle-relative centres are offset by the crop origin to give
                             // page coordinates.
-                            empty = new PointF(rectangle.X + rotatedRect.Center.X, rectangle.Y + rotatedRect.Center.Y);
-                            shapes[i].Anchor = empty;
-                            shapes[i].Flag = empty;
-                            shapes[i].Square = Convert.ToSingle(CvInvoke.ContourArea(vectorOfVectorOfPoint[j], false));
-                            shapes[i].Contour = vectorOfVectorOfPoint[j];
+                            anchor = new PointF(rectangle.X + rotatedRect.Center.X, rectangle.Y + rotatedRect.Center.Y);
+                            shapes[i].Anchor = anchor;
+                            shapes[i].Flag = anchor;
+                            shapes[i].Square = Convert.ToSingle(CvInvoke.ContourArea(contours[j], false));
+                            shapes[i].Contour = contours[j];
                             break;
                         }
                     }
                 }
                 // An anchor that falls exactly at (0,0) is also treated as not found.
-                if (empty.IsEmpty)
+                if (anchor.IsEmpty)
                 {
                     MessageBox.Show("特征元素" + shapes[i].Property.Index + "未找到定位特征！", "提示", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                     return false;
@@ -123,20 +123,19 @@ namespace Scan.Core
             var rectangle = shape.Rectangle;
             var mat = new Mat(src.Mat, rectangle).Clone();
 
-            var vectorOfVectorOfPoint = new Emgu.CV.Util.VectorOfVectorOfPoint();
-            var list = new List<Point>();
+            var contours = new Emgu.CV.Util.VectorOfVectorOfPoint();
+            var points = new List<Point>();
             CvInvoke.Canny(mat, mat, 120.0, 180.0, 3, false);
-            CvInvoke.FindContours(mat, vectorOfVectorOfPoint, null, RetrType.External, ChainApproxMethod.ChainApproxSimple, default(Point));
+            CvInvoke.FindContours(mat, contours, null, RetrType.External, ChainApproxMethod.ChainApproxSimple, default(Point));
             mat.Dispose();
-            for (int i = 0; i < vectorOfVectorOfPoint.Size; i++)
+            for (int i = 0; i < contours.Size; i++)
             {
-                list.AddRange(vectorOfVectorOfPoint[i].ToArray());
+                points.AddRange(contours[i].ToArray());
             }
-            var rectangle2 = CvInvoke.BoundingRectangle(new Emgu.CV.Util.VectorOfPoint(list.ToArray()));
+            var bounds = CvInvoke.BoundingRectangle(new Emgu.CV.Util.VectorOfPoint(points.ToArray()));
             // The one-pixel inset on every side trims the edge detected by Canny, so the stored
             // rectangle lies just inside the boundary.
-            var rectangle3 = new Rectangle(rectangle.X + rectangle2.X + 1, rectangle.Y + rectangle2.Y + 1, rectangle2.Width - 2, rectangle2.Height - 2);
-            shape.RectangleF = rectangle3;
+            shape.RectangleF = new Rectangle(rectangle.X + bounds.X + 1, rectangle.Y + bounds.Y + 1, bounds.Width - 2, bounds.Height - 2);
         }
 
         /// <summary>
@@ -146,11 +145,11 @@ namespace Scan.Core
         /// </summary>
         public static string Location(ref Image<Gray, byte> src, Graph[] graphs, Size size, float ratio, float minRatio, float maxRatio, float picLocateMinMatch, int pointLocateMinGray, Graph[] graphOuts)
         {
-            float num = size.Width / (float)size.Height;
-            float num2 = src.Width / (float)src.Height;
+            float sizeRatio = size.Width / (float)size.Height;
+            float srcRatio = src.Width / (float)src.Height;
             // Aspect ratios are compared as width over height. For example, 0.707 against 0.75
             // differs by 0.043, which passes only when ratio is at least that.
-            if (Math.Abs(num - num2) > ratio)
+            if (Math.Abs(sizeRatio - srcRatio) > ratio)
             {
                 return "-1:图像长宽比异常";
             }
@@ -158,8 +157,8 @@ namespace Scan.Core
             {
                 return "-2:定位元素少于3个";
             }
-            var array = new Rectangle[3];
-            var array2 = new Rectangle[3];
+            var pointRegions = new Rectangle[3];
+            var imageRegions = new Rectangle[3];
             // Only the first three graphs are used. Point marks search their own rectangle, while
             // image marks search the matching graphOuts entry, which must be large enough to hold
             // the template.
@@ -173,7 +172,7 @@ namespace Scan.Core
                     {
                         return "-3:识别区域[超出]目标图形范围,在定位点" + graphs[i].Property.Index;
                     }
-                    array[i] = Rectangle.Round(rectangle);
+                    pointRegions[i] = Rectangle.Round(rectangle);
                 }
                 else
                 {
@@ -182,27 +181,27 @@ namespace Scan.Core
                     {
                         return "-3:识别区域[超出]目标图像范围,在定位点" + graphs[i].Property.Index;
                     }
-                    array2[i] = Rectangle.Round(rectangle);
+                    imageRegions[i] = Rectangle.Round(rectangle);
                 }
             }
-            var array3 = new PointF[3];
+            var found = new PointF[3];
             for (int j = 0; j < 3; j++)
             {
                 if (graphs[j].Type == "LocationPoint")
                 {
-                    array3[j] = FinderPattern(src, graphs[j], array[j], minRatio, maxRatio, pointLocateMinGray);
+                    found[j] = FinderPattern(src, graphs[j], pointRegions[j], minRatio, maxRatio, pointLocateMinGray);
                 }
                 else
                 {
-                    double num3;
-                    array3[j] = FinderImage(src, graphs[j], graphOuts[j], array2[j], picLocateMinMatch, pointLocateMinGray, out num3);
+                    double max;
+                    found[j] = FinderImage(src, graphs[j], graphOuts[j], imageRegions[j], picLocateMinMatch, pointLocateMinGray, out max);
                 }
-                if (array3[j].IsEmpty)
+                if (found[j].IsEmpty)
                 {
                     return "-4:未找到定位点" + graphs[j].Property.Index;
                 }
             }
-            var src2 = new[]
+            var anchors = new[]
             {
                 graphs[0].Anchor,
                 graphs[1].Anchor,
@@ -210,7 +209,7 @@ namespace Scan.Core
             };
             // The order matters: the i-th found point maps to the i-th graph's anchor, so both
             // arrays must list the marks in the same sequence.
-            var affineTransform = CvInvoke.GetAffineTransform(array3, src2);
+            var affineTransform = CvInvoke.GetAffineTransform(found, anchors);
             var image = new Image<Gray, byte>(size);
             CvInvoke.WarpAffine(src, image, affineTransform, size, Inter.Cubic, Warp.FillOutliers, BorderType.Constant, new MCvScalar(255.0));
             affineTransform.Dispose();
@@ -221,11 +220,11 @@ namespace Scan.Core
         public static int Compute(Image<Gray, byte> src, Rectangle region)
         {
             var image = new Mat(src.Mat, region).Clone();
-            var mCvScalar = CvInvoke.Mean(image, null);
+            var mean = CvInvoke.Mean(image, null);
             image.Dispose();
             // Converts mean brightness into darkness. Pure black gives 254 and pure white gives
             // -1.
-            return Convert.ToInt32(255.0 - mCvScalar.V0 - 1.0);
+            return Convert.ToInt32(255.0 - mean.V0 - 1.0);
         }
 
         /// <summary>
@@ -234,20 +233,20 @@ namespace Scan.Core
         /// </summary>
         private static double MinSquare(ICollection<PointF> points)
         {
-            double num = 0.0;
-            double num2 = 0.0;
-            double num3 = 0.0;
-            double num4 = 0.0;
+            double sumXX = 0.0;
+            double sumX = 0.0;
+            double sumY = 0.0;
+            double sumXY = 0.0;
             double count = points.Count;
             foreach (PointF pointF in points)
             {
-                num2 += pointF.X;
-                num3 += pointF.Y;
-                num4 += pointF.X * pointF.Y;
-                num += Math.Pow(pointF.X, 2.0);
+                sumX += pointF.X;
+                sumY += pointF.Y;
+                sumXY += pointF.X * pointF.Y;
+                sumXX += Math.Pow(pointF.X, 2.0);
             }
-            double num5 = (count * num4 - num2 * num3) / (count * num - num2 * num2);
-            return Math.Atan(num5) * 180.0 / 3.1415926535897931;
+            double slope = (count * sumXY - sumX * sumY) / (count * sumXX - sumX * sumX);
+            return Math.Atan(slope) * 180.0 / Math.PI;
         }
 
         /// <summary>
@@ -276,29 +275,29 @@ namespace Scan.Core
         private static PointF FinderPattern(Image<Gray, byte> src, Graph graph, Rectangle location, float minSquareRatio, float maxSquareRatio, int pointLocateMinGray)
         {
             var image = new Mat(src.Mat, location).Clone();
-            var vectorOfVectorOfPoint = new Emgu.CV.Util.VectorOfVectorOfPoint();
+            var contours = new Emgu.CV.Util.VectorOfVectorOfPoint();
             CvInvoke.Threshold(image, image, pointLocateMinGray, 255.0, ThresholdType.Binary);
             var kernel = CvInvoke.GetStructuringElement(ElementShape.Cross, new Size(3, 3), new Point(-1, -1));
             CvInvoke.Dilate(image, image, kernel, new Point(-1, -1), 1, BorderType.Default, new MCvScalar(0.0, 0.0, 0.0));
-            int[,] array = CvInvoke.FindContourTree(image, vectorOfVectorOfPoint, ChainApproxMethod.ChainApproxSimple, default(Point));
+            int[,] hierarchy = CvInvoke.FindContourTree(image, contours, ChainApproxMethod.ChainApproxSimple, default(Point));
             image.Dispose();
             kernel.Dispose();
-            for (int i = 0; i < vectorOfVectorOfPoint.Size; i++)
+            for (int i = 0; i < contours.Size; i++)
             {
-                if (array[i, 3] >= 0)
+                if (hierarchy[i, 3] >= 0)
                 {
-                    var rotatedRect = CvInvoke.MinAreaRect(vectorOfVectorOfPoint[i]);
+                    var rotatedRect = CvInvoke.MinAreaRect(contours[i]);
                     // Area is compared as a ratio to the reference contour area saved by
                     // FindShapeAnchor, so it must have run first.
-                    float num = rotatedRect.Size.Height * rotatedRect.Size.Width / graph.Square;
-                    double num2 = 0.01;
+                    float areaRatio = rotatedRect.Size.Height * rotatedRect.Size.Width / graph.Square;
+                    double shapeDistance = 0.01;
                     // Without a stored contour, shape similarity defaults to 0.01, which always
                     // passes the 0.1 limit, so only area is checked.
                     if (graph.Contour != null)
                     {
-                        num2 = CvInvoke.MatchShapes(graph.Contour, vectorOfVectorOfPoint[i], ContoursMatchType.I1, 0.0);
+                        shapeDistance = CvInvoke.MatchShapes(graph.Contour, contours[i], ContoursMatchType.I1, 0.0);
                     }
-                    if (num > minSquareRatio && num < maxSquareRatio && num2 <= 0.1)
+                    if (areaRatio > minSquareRatio && areaRatio < maxSquareRatio && shapeDistance <= 0.1)
                     {
                         float x = location.X + rotatedRect.Center.X;
                         float y = location.Y + rotatedRect.Center.Y;
@@ -317,41 +316,40 @@ namespace Scan.Core
             var image = new Mat(src.Mat, matchRect).Clone();
             // Rebuilds the template from the serialised string. Its length must be at least width
             // times height.
-            char[] array = imageBase.Split('|')[0].ToCharArray();
-            var strArray = imageBase.Split('|')[1];
-            int num = Convert.ToInt32(strArray.Split(',')[0]);
-            int num2 = Convert.ToInt32(strArray.Split(',')[1]);
-            var image2 = new Image<Gray, byte>(num, num2);
-            for (int i = 0; i < num2; i++)
+            char[] pixels = imageBase.Split('|')[0].ToCharArray();
+            var size = imageBase.Split('|')[1];
+            int width = Convert.ToInt32(size.Split(',')[0]);
+            int height = Convert.ToInt32(size.Split(',')[1]);
+            var template = new Image<Gray, byte>(width, height);
+            for (int i = 0; i < height; i++)
             {
-                for (int j = 0; j < num; j++)
+                for (int j = 0; j < width; j++)
                 {
-                    image2.Data[i, j, 0] = (byte)((array[i * num + j] == '1') ? 255 : 0);
+                    template.Data[i, j, 0] = (byte)((pixels[i * width + j] == '1') ? 255 : 0);
                 }
             }
-            var mat = new Mat();
+            var matches = new Mat();
             CvInvoke.Threshold(image, image, pointLocateMinGray, 255.0, ThresholdType.Binary);
             // The search region must be at least as large as the template, which Location enforces
             // before calling this.
-            CvInvoke.MatchTemplate(image, image2, mat, TemplateMatchingType.CcoeffNormed);
-            double num3 = 0.0;
-            double num4 = 0.0;
-            var point = default(Point);
-            var point2 = default(Point);
-            CvInvoke.MinMaxLoc(mat, ref num3, ref num4, ref point, ref point2, null);
-            max = num4;
+            CvInvoke.MatchTemplate(image, template, matches, TemplateMatchingType.CcoeffNormed);
+            double minValue = 0.0;
+            double maxValue = 0.0;
+            var minLocation = default(Point);
+            var maxLocation = default(Point);
+            CvInvoke.MinMaxLoc(matches, ref minValue, ref maxValue, ref minLocation, ref maxLocation, null);
+            max = maxValue;
             image.Dispose();
-            image2.Dispose();
-            mat.Dispose();
-            if (matchRatio < num4)
+            template.Dispose();
+            matches.Dispose();
+            if (matchRatio < maxValue)
             {
                 // MinMaxLoc gives the template's top-left corner, so half its size is added to
                 // return the centre in page coordinates.
-                float num5 = matchRect.X + point2.X + num / 2f;
-                float num6 = matchRect.Y + point2.Y + num2 / 2f;
-                var pointF = new PointF(num5, num6);
+                float x = matchRect.X + maxLocation.X + width / 2f;
+                float y = matchRect.Y + maxLocation.Y + height / 2f;
                 graphOut.Flag = graph.Anchor;
-                return pointF;
+                return new PointF(x, y);
             }
             graphOut.Flag = PointF.Empty;
             return PointF.Empty;
