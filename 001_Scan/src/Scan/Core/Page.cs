@@ -36,10 +36,10 @@ namespace Scan.Core
                   // Expects three alignment marks in total, points first and then images; more
                   // than three would overflow the array and throw on copy.
                   Graph[] Ret = new Graph[3];
-                  Graph[] pac = Graphs.GetGraphsByType("LocationPoint");
-                  Graph[] img = Graphs.GetGraphsByType("LocationImage");
-                  pac.CopyTo(Ret, 0);
-                  img.CopyTo(Ret, pac.Length);
+                  Graph[] points = Graphs.GetGraphsByType("LocationPoint");
+                  Graph[] images = Graphs.GetGraphsByType("LocationImage");
+                  points.CopyTo(Ret, 0);
+                  images.CopyTo(Ret, points.Length);
                   // Non-short-circuit & is harmless here because each operand is a plain null
                   // test. Sorting runs only when all three slots are filled, since ordering by
                   // Property.Name would dereference a null slot.
@@ -251,12 +251,12 @@ namespace Scan.Core
                     // Blocks are keyed by BlockIndex as text, so a question split over several
                     // regions gets one entry per block, such as "1" and "2". A repeated BlockIndex
                     // in one question throws.
-                    q.Rect.Add((item.Property.BlockIndex).ToString(), item);
+                    q.Rect.Add(item.Property.BlockIndex.ToString(), item);
                     Ret.Add(item.Property.Index, q);
                 }
                 else
                 {
-                    Ret[item.Property.Index].Rect.Add((item.Property.BlockIndex).ToString(), item);
+                    Ret[item.Property.Index].Rect.Add(item.Property.BlockIndex.ToString(), item);
                 }
             }
 

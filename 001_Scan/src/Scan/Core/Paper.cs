@@ -173,14 +173,14 @@ namespace Scan.Core
                 Dictionary<int, Question> chooseQuestion = page.ChooseQuestion();
                 if (page.LocationEffective)
                 {
-                    Graph[] img2ImgFrame = new Graph[page.Location.Length];
+                    Graph[] locationFrames = new Graph[page.Location.Length];
                     for (int j = 0; j < page.Location.Length; j++)
                     {
                         if (page.Location[j] != null)
                         {
                             if (page.Location[j].ParentKey != null)
                             {
-                                img2ImgFrame[j] = page.Graphs[page.Location[j].ParentKey];   //  定位点外框
+                                locationFrames[j] = page.Graphs[page.Location[j].ParentKey];   //  定位点外框
                             }
                         }
                     }
@@ -193,7 +193,7 @@ namespace Scan.Core
                         , Convert.ToSingle(parameter.PointSearchMaxSquareRatio)
                         , Convert.ToSingle(parameter.PicLocateMinMatch)
                         , parameter.PointLocateMinGray
-                        , img2ImgFrame
+                        , locationFrames
                         );
                     if (!message.StartsWith("0"))
                     {
@@ -261,25 +261,25 @@ namespace Scan.Core
                     }
                     else if (page.AImage != null || page.BImage != null)
                     {
-                        Graph img2 = page.AImage ?? page.BImage;
-                        Graph img2ImageFrame = new Graph();
-                        var rec =  img2.RectangleF;
+                        Graph abImage = page.AImage ?? page.BImage;
+                        Graph abImageFrame = new Graph();
+                        var rectangle = abImage.RectangleF;
                         // Grows the search frame by 50 px on every side, so the image can still be
                         // found when it has shifted slightly.
-                        rec.Inflate(50, 50);
-                        img2ImageFrame.RectangleF = rec;
+                        rectangle.Inflate(50, 50);
+                        abImageFrame.RectangleF = rectangle;
                         double rotate;
                         PointF point = ImageProcessing.FinderImage(img
-                            , img2
-                            , img2ImageFrame
-                            , img2ImageFrame.Rectangle
+                            , abImage
+                            , abImageFrame
+                            , abImageFrame.Rectangle
                             , Convert.ToSingle(parameter.ABMinMatch)
                             , parameter.PointLocateMinGray
                             , out rotate
                         );
                         // Only the A template asks for the B pass when no match is found; a
                         // failure under the B template is reported as error -8.
-                        if (point.IsEmpty && img2.Text == "A")
+                        if (point.IsEmpty && abImage.Text == "A")
                         {//  A卷查找不到AB卷标记,或A卷AB卷标记重叠
                             result.Flag = -9;
                             result.ResultMsg = "切换B卡识别";
@@ -293,7 +293,7 @@ namespace Scan.Core
                         }
                         else
                         {
-                            result.AB = img2.Text;
+                            result.AB = abImage.Text;
                         }
                     }
                 }
@@ -462,7 +462,7 @@ namespace Scan.Core
                             // With several marks, the darkest one is kept; on a tie, the first in
                             // dictionary order wins. The value is stored as 0, and the first
                             // option's box is colored red.
-                            int questionMaxValue = question.OptionResult.Values.Max(x=>x);
+                            int questionMaxValue = question.OptionResult.Values.Max();
                             KeyValuePair<string, int> first = question.OptionResult.First(x => x.Value == questionMaxValue);
                             question.OptionResult.Clear();
                             question.OptionResult.Add(first.Key, 0);
@@ -533,7 +533,7 @@ namespace Scan.Core
                         Name = item.Property.Name,
                         ChooseIndex = item.Property.ChooseIndex
                     };
-                    question.Rect.Add((item.Property.BlockIndex).ToString(), item);
+                    question.Rect.Add(item.Property.BlockIndex.ToString(), item);
                     temp.Add(item.Property.Index, question);
                 }
                 else
@@ -729,15 +729,15 @@ namespace Scan.Core
             {
                 Image src = srcs[i];
                 // There must be a template page for each scanned image, or ElementAt throws.
-                Size tSize = template.ElementAt(i).Size;
+                Size templateSize = template.ElementAt(i).Size;
 
-                float r1 = (float)tSize.Width / (float)tSize.Height;
-                float r2 = (float)src.Width / (float)src.Height;
+                float templateRatio = (float)templateSize.Width / templateSize.Height;
+                float imageRatio = (float)src.Width / src.Height;
 
                 // An aspect-ratio difference larger than PaperSizeZoomRatio is taken as a page
                 // scanned sideways. For example, a template of 2100×2970 gives 0.707; a scan of
                 // 2970×2100 gives 1.414, a difference of 0.707, so the page is turned 90°.
-                if (Math.Abs(r1 - r2) > (float)param.PaperSizeZoomRatio)
+                if (Math.Abs(templateRatio - imageRatio) > (float)param.PaperSizeZoomRatio)
                 {
                     Bitmap bmp = src.Bitmap;
                     bmp.RotateFlip(RotateFlipType.Rotate90FlipNone);
