@@ -92,10 +92,10 @@ ControlStyles.OptimizedDoubleBuffer, true);
                     // that prefix to get back the DataTable column name.
                     this.Columns.Add(this.Name + dataColumn.ColumnName, dataColumn.ColumnName);
                     this.Columns[this.Name + dataColumn.ColumnName].SortMode = DataGridViewColumnSortMode.Programmatic;
-                    int count;
+                    int number;
                     // Purely numeric column names, such as per-question answer columns, get a
                     // narrow 35 px width.
-                    if (int.TryParse(dataColumn.ColumnName, out count))
+                    if (int.TryParse(dataColumn.ColumnName, out number))
                     {
                         this.Columns[this.Name + dataColumn.ColumnName].Width = 35;
                     }

@@ -251,7 +251,7 @@ namespace Scan.Core.Control
             {
                 // Text is centred in the rectangle; the centre is worked out in image coordinates
                 // and then scaled.
-                graphics.DrawString(this.Text, font, Brushes.Red, ((this.X + this.Width / 2) * scale), ((this.Y + this.Height / 2) * scale), formatText);
+                graphics.DrawString(this.Text, font, Brushes.Red, (this.X + this.Width / 2) * scale, (this.Y + this.Height / 2) * scale, formatText);
             }
             if (!string.IsNullOrEmpty(this.Property.Name))
             {
@@ -307,10 +307,10 @@ namespace Scan.Core.Control
         {
             return new RectangleF()
             {
-                X = (this.X) * scale,
-                Y = (this.Y) * scale,
-                Width = (this.Width) * scale,
-                Height = (this.Height) * scale
+                X = this.X * scale,
+                Y = this.Y * scale,
+                Width = this.Width * scale,
+                Height = this.Height * scale
             };
         }
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Guid = System.Guid;
 using System.Windows.Forms;
 
 namespace Scan.Core.Control

@@ -378,13 +378,13 @@ namespace Scan.Core.Control
             }
             // A graph that is both under the cursor and selected appears in both loops. It ends up
             // at the same position both times.
-            foreach (Graph graph1 in graphs.Selected)
+            foreach (Graph selectedGraph in graphs.Selected)
             {
-                var width = graph1.Width;
-                var height = graph1.Height;
-                var x = e.Location.X / ZoomScale - graph1.OffsetX;
-                var y = e.Location.Y / ZoomScale - graph1.OffsetY;
-                graph1.RectangleF = new RectangleF(x, y, width, height);
+                var width = selectedGraph.Width;
+                var height = selectedGraph.Height;
+                var x = e.Location.X / ZoomScale - selectedGraph.OffsetX;
+                var y = e.Location.Y / ZoomScale - selectedGraph.OffsetY;
+                selectedGraph.RectangleF = new RectangleF(x, y, width, height);
             }
             // The sender passed to handlers is the array of grabbed graphs, not the control.
             MouseDragging?.Invoke(currentGraphs, e);
@@ -413,19 +413,19 @@ namespace Scan.Core.Control
                 // the new one is added.
                 if (graph.IsOnly)
                 {
-                    Graph[] graphs1 = graphs.Values.Where(x => x.Type == graph.Type).ToArray();
-                    if (graphs1.Length != 0)
-                        graphs.Remove(graphs1[0]);
+                    Graph[] sameType = graphs.Values.Where(x => x.Type == graph.Type).ToArray();
+                    if (sameType.Length != 0)
+                        graphs.Remove(sameType[0]);
                 }
                 // Auto-fitting works on the original image and needs the rectangle to lie inside
                 // it, both before and after fitting. Otherwise the drawing is discarded and no
                 // graph is added.
                 if (graph.AutoResizeable)
                 {
-                    if (IsRectanglEvalid(graph.Rectangle))
+                    if (IsRectangleValid(graph.Rectangle))
                     {
                         ImageProcessing.FindBoundary(this.originalImage, graph);
-                        if (!IsRectanglEvalid(graph.Rectangle))
+                        if (!IsRectangleValid(graph.Rectangle))
                         {
                             drawingGraph = RectangleF.Empty;
                             Invalidate();
@@ -454,10 +454,10 @@ namespace Scan.Core.Control
                 }
                 // Only graphs lying entirely inside the band are selected. Partly covered graphs
                 // are left out.
-                Graph[] take = graphs.Values.Where(x => drawingGraph.Contains(x.ZoomRectangleF(ZoomScale))).ToArray();
-                foreach (Graph graph1 in take)
+                Graph[] inBand = graphs.Values.Where(x => drawingGraph.Contains(x.ZoomRectangleF(ZoomScale))).ToArray();
+                foreach (Graph graph in inBand)
                 {
-                    graph1.Selected = true;
+                    graph.Selected = true;
                 }
             }
             drawingGraph = RectangleF.Empty;
@@ -671,8 +671,8 @@ namespace Scan.Core.Control
             {
                 PointF startPoint = new PointF(Math.Min(sPoint.X, ePoint.X), Math.Min(sPoint.Y, ePoint.Y));
                 PointF endPoint = new PointF(Math.Max(sPoint.X, ePoint.X), Math.Max(sPoint.Y, ePoint.Y));
-                SizeF _size = new SizeF(endPoint.X - startPoint.X, endPoint.Y - startPoint.Y);
-                return new RectangleF(startPoint, _size);
+                SizeF size = new SizeF(endPoint.X - startPoint.X, endPoint.Y - startPoint.Y);
+                return new RectangleF(startPoint, size);
             }
             // A fixed width keeps sPoint.X and only spans Y. The 0.1 threshold treats tiny float
             // sizes as not given.
@@ -680,16 +680,16 @@ namespace Scan.Core.Control
             {
                 PointF startPoint = new PointF(sPoint.X, Math.Min(sPoint.Y, ePoint.Y));
                 PointF endPoint = new PointF(sPoint.X, Math.Max(sPoint.Y, ePoint.Y));
-                SizeF _size = new SizeF(width, endPoint.Y - startPoint.Y);
-                return new RectangleF(startPoint, _size);
+                SizeF size = new SizeF(width, endPoint.Y - startPoint.Y);
+                return new RectangleF(startPoint, size);
             }
             // A fixed height keeps sPoint.Y and only spans X.
             if (Math.Abs(height) > 0.1)
             {
                 PointF startPoint = new PointF(Math.Min(sPoint.X, ePoint.X), sPoint.Y);
                 PointF endPoint = new PointF(Math.Max(sPoint.X, ePoint.X), sPoint.Y);
-                SizeF _size = new SizeF(endPoint.X - startPoint.X, height);
-                return new RectangleF(startPoint, _size);
+                SizeF size = new SizeF(endPoint.X - startPoint.X, height);
+                return new RectangleF(startPoint, size);
             }
             return new RectangleF(0, 0, 0, 0);
         }
@@ -742,7 +742,7 @@ namespace Scan.Core.Control
             // not compound resampling loss.
             Image = originalImage.Resize(ZoomScale, Inter.Cubic);
         }
-        private bool IsRectanglEvalid(Rectangle rect)
+        private bool IsRectangleValid(Rectangle rect)
         {
             // The rectangle's X and Y must be strictly positive and the whole rectangle must lie
             // inside the original image, so a rectangle touching the top or left edge is rejected.
@@ -842,8 +842,7 @@ namespace Scan.Core.Control
         /// <param name="e"></param>
         public void KeyAdjusting(KeyEventArgs e)
         {
-            Keys keys = e.KeyCode;
-            switch (keys)
+            switch (e.KeyCode)
             {
                 case Keys.Up:
                     foreach (Graph graph in Graphs.Selected)
